@@ -78,6 +78,11 @@ public class AntiCorruptionVisitService : ApplicationService, IAntiCorruptionVis
 
             var translateResult = await _visitTranslator.TranslateAsync(externalDto,cancellationToken);
 
+            if (translateResult.IsFailed)
+            {
+                return Result.Fail<ExternalLisVisitServiceDto>(translateResult.Errors).ToResultDto();
+            }
+
             var resultdto = new ExternalLisVisitServiceDto
             {
                 LisVisitHisCode = translateResult.Value.VisitHISCode,
@@ -94,11 +99,6 @@ public class AntiCorruptionVisitService : ApplicationService, IAntiCorruptionVis
                     externalDto.ExternalOrderId, existingMapping.Value.LisVisitId);
 
                 return Result.Ok(resultdto).ToResultDto();
-            }
-
-            if (translateResult.IsFailed)
-            {
-                return Result.Fail<ExternalLisVisitServiceDto>(translateResult.Errors).ToResultDto();
             }
 
             var addVisitDto = translateResult.Value;

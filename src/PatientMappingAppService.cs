@@ -14,7 +14,6 @@ using Microsoft.Extensions.Logging;
 
 using Volo.Abp.Application.Services;
 using Volo.Abp.Guids;
-using Volo.Abp.Uow;
 
 namespace GARDENOR.LIS.AntiCorruption.Services;
 

@@ -1,0 +1,22 @@
+using CureMedLISv2.Data.EntityService;
+using CureMedLISv2.Data.EntityService.RepositoriesInterfaces;
+
+namespace GARDENOR.LIS.AntiCorruption.Adapters;
+
+/// <summary>Shared ground of the LIS adapters: the LIS unit of work and the system user context.</summary>
+public abstract class LISAdapterBase
+{
+    protected LISAdapterBase(IUnitOfWork unitOfWork)
+    {
+        UnitOfWork = unitOfWork;
+    }
+
+    protected IUnitOfWork UnitOfWork { get; }
+
+    /// <summary>Makes the LIS system user the current one, so the writes that follow are recorded under it.</summary>
+    public Task SetupSystemUserContextAsync()
+    {
+        UnitOfWork.CurrentUserId = UnitOfWork.Users.First(u => u.UserName == InMemoryUnitOfWork.SystemUserName).Id;
+        return Task.CompletedTask;
+    }
+}

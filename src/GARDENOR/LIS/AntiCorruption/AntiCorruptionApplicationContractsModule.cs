@@ -1,0 +1,7 @@
+using Volo.Abp.Modularity;
+
+namespace GARDENOR.LIS.AntiCorruption;
+
+public class AntiCorruptionApplicationContractsModule : AbpModule
+{
+}

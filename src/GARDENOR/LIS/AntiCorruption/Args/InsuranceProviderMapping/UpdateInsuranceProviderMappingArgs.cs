@@ -1,0 +1,6 @@
+namespace GARDENOR.LIS.AntiCorruption.Args.InsuranceProviderMapping;
+
+public class UpdateInsuranceProviderMappingArgs
+{
+    public string ExternalInsuranceProviderCode { get; set; } = string.Empty;
+}

@@ -1,0 +1,5 @@
+namespace GARDENOR.LIS.AntiCorruption.Localization;
+
+public class AntiCorruptionResource
+{
+}
