@@ -151,7 +151,7 @@ public class AntiCorruptionVisitService : ApplicationService, IAntiCorruptionVis
             _logger.LogInformation(
                 "ACL Service: Visit creation completed with status");
 
-            return Result.Ok(result.Value).ToResultDto();
+            return result.ToResultDto();
         }
         catch (Exception ex)
         {
