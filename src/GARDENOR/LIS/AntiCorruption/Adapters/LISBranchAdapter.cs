@@ -10,11 +10,8 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters;
 
 public class LISBranchAdapter : LISAdapterBase, ILISBranchAdapter, ITransientDependency
 {
-    private readonly IStringLocalizer<AntiCorruptionResource> _localizer;
-
-    public LISBranchAdapter(IUnitOfWork unitOfWork, IStringLocalizer<AntiCorruptionResource> localizer) : base(unitOfWork)
+    public LISBranchAdapter(IUnitOfWork unitOfWork, IStringLocalizer<AntiCorruptionResource> localizer) : base(unitOfWork, localizer)
     {
-        _localizer = localizer;
     }
 
     public Task<Result<int>> CreateBranchAsync(HospitalBranchDTO branchDto, CancellationToken cancellationToken = default)
@@ -36,7 +33,7 @@ public class LISBranchAdapter : LISAdapterBase, ILISBranchAdapter, ITransientDep
     {
         var branch = UnitOfWork.HospitalBranches.FirstOrDefault(b => b.Id == branchDto.HospitalBranchId);
         if (branch == null)
-            return Task.FromResult(Result.Fail(_localizer["Branch:BranchNotFound", branchDto.HospitalBranchId]));
+            return Task.FromResult(Result.Fail(Localizer["Branch:BranchNotFound", branchDto.HospitalBranchId]));
 
         branch.Name = branchDto.Name;
         branch.Code = branchDto.Code;

@@ -12,11 +12,8 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters;
 
 public class LISCoreAdapter : LISAdapterBase, ILISCoreAdapter, ITransientDependency
 {
-    private readonly IStringLocalizer<AntiCorruptionResource> _localizer;
-
-    public LISCoreAdapter(IUnitOfWork unitOfWork, IStringLocalizer<AntiCorruptionResource> localizer) : base(unitOfWork)
+    public LISCoreAdapter(IUnitOfWork unitOfWork, IStringLocalizer<AntiCorruptionResource> localizer) : base(unitOfWork, localizer)
     {
-        _localizer = localizer;
     }
 
     public Task<Result<RegisterVisitStatus>> CreateVisitAsync(AddVisitDTO addVisitDto, CancellationToken cancellationToken = default)
@@ -48,7 +45,7 @@ public class LISCoreAdapter : LISAdapterBase, ILISCoreAdapter, ITransientDepende
 
     public Task<Result> AddVisitAnalysesAsync(long visitId, int pricePlanId, List<AnalysisWithCountDTO> analyses) =>
         Task.FromResult(FindVisit(visitId) == null
-            ? Result.Fail(_localizer["Visit:VisitNotFound", visitId])
+            ? Result.Fail(Localizer["Visit:VisitNotFound", visitId])
             : AddAnalyses(visitId, pricePlanId, analyses));
 
     public Task<List<string>> GetSampleIdAsync(long visitId, CancellationToken cancellationToken = default) =>
@@ -104,7 +101,7 @@ public class LISCoreAdapter : LISAdapterBase, ILISCoreAdapter, ITransientDepende
     {
         var visit = FindVisit(collectMoneyDto.VisitId);
         if (visit == null)
-            return Task.FromResult(Result.Fail(_localizer["Visit:VisitNotFound", collectMoneyDto.VisitId]));
+            return Task.FromResult(Result.Fail(Localizer["Visit:VisitNotFound", collectMoneyDto.VisitId]));
 
         visit.PaidAmount += collectMoneyDto.Amount;
         visit.PaidAt = DateTime.Now;
@@ -116,7 +113,7 @@ public class LISCoreAdapter : LISAdapterBase, ILISCoreAdapter, ITransientDepende
     {
         var visit = FindVisit(visitId);
         if (visit == null)
-            return Task.FromResult(Result.Fail<List<VisitAnalysisReportDataDTO>>(_localizer["Visit:VisitNotFound", visitId]));
+            return Task.FromResult(Result.Fail<List<VisitAnalysisReportDataDTO>>(Localizer["Visit:VisitNotFound", visitId]));
 
         var patientName = UnitOfWork.Patients.FirstOrDefault(p => p.Id == visit.PatientId)?.Name ?? string.Empty;
         var rows = UnitOfWork.VisitAnalyses
@@ -147,7 +144,7 @@ public class LISCoreAdapter : LISAdapterBase, ILISCoreAdapter, ITransientDepende
     {
         var missing = analyses.FirstOrDefault(a => UnitOfWork.Analyses.All(x => x.Id != a.AnalysisId));
         if (missing != null)
-            return Result.Fail(_localizer["Service:AnalysisNotFound", missing.AnalysisId]);
+            return Result.Fail(Localizer["Service:AnalysisNotFound", missing.AnalysisId]);
 
         UnitOfWork.VisitAnalyses.AddRange(analyses.Select(a => new VisitAnalysis
         {

@@ -10,11 +10,8 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters;
 
 public class LISCoveragePlanAdapter : LISAdapterBase, ILISCoveragePlanAdapter, ITransientDependency
 {
-    private readonly IStringLocalizer<AntiCorruptionResource> _localizer;
-
-    public LISCoveragePlanAdapter(IUnitOfWork unitOfWork, IStringLocalizer<AntiCorruptionResource> localizer) : base(unitOfWork)
+    public LISCoveragePlanAdapter(IUnitOfWork unitOfWork, IStringLocalizer<AntiCorruptionResource> localizer) : base(unitOfWork, localizer)
     {
-        _localizer = localizer;
     }
 
     public Task<Result<int>> CreatePricePlanAsync(ExternalCoveragePlanDto externalDto, int lisInsuranceCompanyId, string hospitalBranchIds, CancellationToken cancellationToken = default)
@@ -29,7 +26,7 @@ public class LISCoveragePlanAdapter : LISAdapterBase, ILISCoveragePlanAdapter, I
     {
         var plan = UnitOfWork.PricePlans.FirstOrDefault(p => p.Id == lisPricePlanId);
         if (plan == null)
-            return Task.FromResult(Result.Fail(_localizer["CoveragePlan:PricePlanNotFound", lisPricePlanId]));
+            return Task.FromResult(Result.Fail(Localizer["CoveragePlan:PricePlanNotFound", lisPricePlanId]));
 
         Fill(plan, externalDto, lisInsuranceCompanyId, hospitalBranchIds);
         return Task.FromResult(Result.Ok());
@@ -64,7 +61,7 @@ public class LISCoveragePlanAdapter : LISAdapterBase, ILISCoveragePlanAdapter, I
     {
         var plan = UnitOfWork.PricePlans.FirstOrDefault(p => p.IsDefault);
         return Task.FromResult(plan == null
-            ? Result.Fail<int>(_localizer["CoveragePlan:DefaultPricePlanNotFound"])
+            ? Result.Fail<int>(Localizer["CoveragePlan:DefaultPricePlanNotFound"])
             : Result.Ok(plan.Id));
     }
 

@@ -3,6 +3,8 @@ using CureMedLISv2.Common.DTO;
 using CureMedLISv2.Data.Entities;
 using CureMedLISv2.Data.EntityService.RepositoriesInterfaces;
 using FluentResults;
+using GARDENOR.LIS.AntiCorruption.Localization;
+using Microsoft.Extensions.Localization;
 using Volo.Abp.DependencyInjection;
 
 namespace GARDENOR.LIS.AntiCorruption.Adapters;
@@ -10,7 +12,7 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters;
 /// <summary>Writes doctors to the LIS. A missing doctor is answered as a status, which the doctor translator turns into a failure.</summary>
 public class LISDoctorAdapter : LISAdapterBase, ILISDoctorAdapter, ITransientDependency
 {
-    public LISDoctorAdapter(IUnitOfWork unitOfWork) : base(unitOfWork)
+    public LISDoctorAdapter(IUnitOfWork unitOfWork, IStringLocalizer<AntiCorruptionResource> localizer) : base(unitOfWork, localizer)
     {
     }
 

@@ -10,11 +10,8 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters;
 
 public class LISInsuranceProviderAdapter : LISAdapterBase, ILISInsuranceProviderAdapter, ITransientDependency
 {
-    private readonly IStringLocalizer<AntiCorruptionResource> _localizer;
-
-    public LISInsuranceProviderAdapter(IUnitOfWork unitOfWork, IStringLocalizer<AntiCorruptionResource> localizer) : base(unitOfWork)
+    public LISInsuranceProviderAdapter(IUnitOfWork unitOfWork, IStringLocalizer<AntiCorruptionResource> localizer) : base(unitOfWork, localizer)
     {
-        _localizer = localizer;
     }
 
     public Task<Result<int>> CreateInsuranceCompanyAsync(ExternalInsuranceProviderDto externalDto, CancellationToken cancellationToken = default)
@@ -33,7 +30,7 @@ public class LISInsuranceProviderAdapter : LISAdapterBase, ILISInsuranceProvider
     {
         var company = UnitOfWork.InsuranceCompanies.FirstOrDefault(c => c.Id == lisInsuranceCompanyId);
         if (company == null)
-            return Task.FromResult(Result.Fail(_localizer["InsuranceProvider:InsuranceCompanyNotFound", lisInsuranceCompanyId]));
+            return Task.FromResult(Result.Fail(Localizer["InsuranceProvider:InsuranceCompanyNotFound", lisInsuranceCompanyId]));
 
         company.Name = externalDto.Name;
         company.Code = externalDto.ExternalInsuranceProviderCode;

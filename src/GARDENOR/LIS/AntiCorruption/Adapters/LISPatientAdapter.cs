@@ -10,11 +10,8 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters;
 
 public class LISPatientAdapter : LISAdapterBase, ILISPatientAdapter, ITransientDependency
 {
-    private readonly IStringLocalizer<AntiCorruptionResource> _localizer;
-
-    public LISPatientAdapter(IUnitOfWork unitOfWork, IStringLocalizer<AntiCorruptionResource> localizer) : base(unitOfWork)
+    public LISPatientAdapter(IUnitOfWork unitOfWork, IStringLocalizer<AntiCorruptionResource> localizer) : base(unitOfWork, localizer)
     {
-        _localizer = localizer;
     }
 
     /// <summary>Adds the patient and writes its new id back into the DTO.</summary>
@@ -46,6 +43,6 @@ public class LISPatientAdapter : LISAdapterBase, ILISPatientAdapter, ITransientD
     private Result<Patient> Find(int patientId)
     {
         var patient = UnitOfWork.Patients.FirstOrDefault(p => p.Id == patientId);
-        return patient is null ? Result.Fail<Patient>(_localizer["Patient:PatientNotFound", patientId]) : Result.Ok(patient);
+        return patient is null ? Result.Fail<Patient>(Localizer["Patient:PatientNotFound", patientId]) : Result.Ok(patient);
     }
 }

@@ -10,11 +10,8 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters;
 
 public class LISServiceAdabter : LISAdapterBase, ILISServiceAdabter, ITransientDependency
 {
-    private readonly IStringLocalizer<AntiCorruptionResource> _localizer;
-
-    public LISServiceAdabter(IUnitOfWork unitOfWork, IStringLocalizer<AntiCorruptionResource> localizer) : base(unitOfWork)
+    public LISServiceAdabter(IUnitOfWork unitOfWork, IStringLocalizer<AntiCorruptionResource> localizer) : base(unitOfWork, localizer)
     {
-        _localizer = localizer;
     }
 
     public Task<Result<int>> AddAnalysisAsync(AnalysisDTO analysisDto)
@@ -34,7 +31,7 @@ public class LISServiceAdabter : LISAdapterBase, ILISServiceAdabter, ITransientD
     {
         var analysis = UnitOfWork.Analyses.FirstOrDefault(a => a.Id == analysisDto.AnalysisId);
         if (analysis == null)
-            return Task.FromResult(Result.Fail(_localizer["Service:AnalysisNotFound", analysisDto.AnalysisId]));
+            return Task.FromResult(Result.Fail(Localizer["Service:AnalysisNotFound", analysisDto.AnalysisId]));
 
         analysis.Name = analysisDto.Name;
         analysis.Code = analysisDto.Code;

@@ -10,11 +10,8 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters;
 
 public class LISUserAdapter : LISAdapterBase, ILISUserAdapter, ITransientDependency
 {
-    private readonly IStringLocalizer<AntiCorruptionResource> _localizer;
-
-    public LISUserAdapter(IUnitOfWork unitOfWork, IStringLocalizer<AntiCorruptionResource> localizer) : base(unitOfWork)
+    public LISUserAdapter(IUnitOfWork unitOfWork, IStringLocalizer<AntiCorruptionResource> localizer) : base(unitOfWork, localizer)
     {
-        _localizer = localizer;
     }
 
     public Task<Result<List<int>>> GetAllUserIdsAsync(CancellationToken cancellationToken = default) =>
@@ -45,7 +42,7 @@ public class LISUserAdapter : LISAdapterBase, ILISUserAdapter, ITransientDepende
     {
         var user = UnitOfWork.Users.FirstOrDefault(u => u.Id == lisUserId);
         if (user is null)
-            return Task.FromResult(Result.Fail(_localizer["User:UserNotFound", lisUserId]));
+            return Task.FromResult(Result.Fail(Localizer["User:UserNotFound", lisUserId]));
 
         change(user);
         return Task.FromResult(Result.Ok());
