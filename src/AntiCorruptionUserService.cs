@@ -118,14 +118,14 @@ namespace GARDENOR.LIS.AntiCorruption.Services
                 };
 
                 var mappingResult = await _userMappingManager.CreateAsync(createMappingArgs, cancellationToken);
-                // A mapping failure here does not stop the flow. The LIS user already exists at
-                // this point, and the method still returns success with the new LisUserId, so the
-                // error log is the only trace of the missing link.
+                // A mapping failure fails the call. The LIS user already exists at this point, so
+                // the caller learns that its link is missing instead of getting a success.
                 if (mappingResult.IsFailed)
                 {
                     _logger.LogError("ACL Service: User created but mapping failed for ExternalUserId {ExternalUserId}, errors: {Errors}",
                         externalCreateDto.ExternalUserId, string.Join(", ", mappingResult.Errors.Select(e => e.Message)));
                     // User was created but mapping failed - this is a critical issue
+                    return Result.Fail<UserResultDto>(mappingResult.Errors).ToResultDto();
                 }
 
                 // Step 4: Create Final Result
@@ -138,7 +138,7 @@ namespace GARDENOR.LIS.AntiCorruption.Services
 
                 // Step 5: Translate User final result → External Update Result
                 var resultTranslation = await _userTranslator.TranslateUserResultAsync(finalResultDto, userDto, cancellationToken);
-                // Reaching this check means the LIS user and possibly its mapping already exist,
+                // Reaching this check means the LIS user and its mapping already exist,
                 // so a failure returned here leaves them in place.
                 if (resultTranslation.IsFailed)
                     return Result.Fail<UserResultDto>(resultTranslation.Errors).ToResultDto();
@@ -269,6 +269,8 @@ namespace GARDENOR.LIS.AntiCorruption.Services
         public async Task<ResultDto> UpdateBranchToGlabUserAsync(UpdateBranchToGlabUser input, 
             CancellationToken cancellationToken = default)
         {
+            await _lisCoreAdapter.SetupSystemUserContextAsync();
+
             var exitUser = await _userMappingManager.GetByExternalUserIdAsync(input.ExternalUserId, cancellationToken);
             // An unmapped user stops the call before any branch lookup or LIS change.
             if (exitUser.IsFailed) return Result.Fail<ReasonDto>(exitUser.Errors).ToResultDto();
