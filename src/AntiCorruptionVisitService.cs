@@ -85,13 +85,13 @@ public class AntiCorruptionVisitService : ApplicationService, IAntiCorruptionVis
 
             var resultdto = new ExternalLisVisitServiceDto
             {
-                LisVisitHisCode = translateResult.Value.VisitHISCode,
-                LisVisitId = translateResult.Value.VisitId
+                LisVisitHisCode = existingMapping.ValueOrDefault?.LisVisitHisCode,
+                LisVisitId = existingMapping.ValueOrDefault?.LisVisitId ?? 0
             };
 
             // A repeated request for an order that already has a mapping creates nothing. The call
-            // returns success without calling the adapter, so retries from the ordering system do
-            // not register a second visit.
+            // returns success with the stored mapping's visit id and code without calling the
+            // adapter, so retries from the ordering system do not register a second visit.
             if (existingMapping.IsSuccess)
             {
                 _logger.LogInformation(
@@ -190,6 +190,7 @@ public class AntiCorruptionVisitService : ApplicationService, IAntiCorruptionVis
                 return Result.Fail(DescribeUnpricedServices(effectivePricePlan.Value)).ToResultDto();
 
             var analysisResult = await _visitTranslator.TranslateAddVisitAnalysesAsync(dto.Services);
+            if (analysisResult.IsFailed) return Result.Fail(analysisResult.Errors).ToResultDto();
             var analysesWithCount = analysisResult.Value;
 
             // The analyses are added under the plan id that the check just returned. That keeps
@@ -270,6 +271,8 @@ public class AntiCorruptionVisitService : ApplicationService, IAntiCorruptionVis
     {
         try
         {
+            await _lisCoreAdapter.SetupSystemUserContextAsync();
+
             _logger.LogInformation(
                 "ACL Service: Cancelling visit analysis for OrderCode {OrderCode}, ServiceHisCodesCount {Count}",
                 input.ExternalOrderCode, input.CanceledServices?.Count ?? 0);
