@@ -32,7 +32,7 @@ namespace GARDENOR.LIS.AntiCorruption.Services
         #region Adapters
         private readonly ILISCoreAdapter _lisCoreAdapter;
         private readonly ILISCoveragePlanAdapter _lisCoveragePlanAdapter;
-        private readonly ILISServiceAdabter _lISServiceAdabter;
+        private readonly ILISServiceAdabter _lisServiceAdabter;
         #endregion Adapters
         #region Managers
         private readonly IExternalServiceMappingManager _externalServiceMappingManager;
@@ -53,14 +53,14 @@ namespace GARDENOR.LIS.AntiCorruption.Services
             ILISCoreAdapter lisCoreAdapter,
             ILISCoveragePlanAdapter lisCoveragePlanAdapter,
             IServiceTranslator serviceTranslator,
-            ILISServiceAdabter lIsServiceAdabter,
+            ILISServiceAdabter lisServiceAdabter,
             IStringLocalizer<AntiCorruptionResource> localizer)
         {
             _externalServiceMappingManager = externalServiceMappingManager;
             _lisCoreAdapter = lisCoreAdapter;
             _lisCoveragePlanAdapter = lisCoveragePlanAdapter;
             _serviceTranslator = serviceTranslator;
-            _lISServiceAdabter = lIsServiceAdabter;
+            _lisServiceAdabter = lisServiceAdabter;
             _localizer = localizer;
         }
 
@@ -108,7 +108,7 @@ namespace GARDENOR.LIS.AntiCorruption.Services
 
             // The analysis is created before its mapping record, because the mapping needs the new
             // LIS analysis id.
-            var analysisResult = await _lISServiceAdabter.AddAnalysisAsync(translate.Value);
+            var analysisResult = await _lisServiceAdabter.AddAnalysisAsync(translate.Value);
 
             if (analysisResult.IsFailed)
                 return Result.Fail<AddExternalServiceResultDto>(analysisResult.Errors).ToResultDto();
@@ -283,7 +283,7 @@ namespace GARDENOR.LIS.AntiCorruption.Services
 
             // The analysis is updated before the mapping. If the mapping update then fails, the
             // analysis change stays in place.
-            var analysisResult = await _lISServiceAdabter.UpdateAnalysisAsync(translate.Value);
+            var analysisResult = await _lisServiceAdabter.UpdateAnalysisAsync(translate.Value);
             if (analysisResult.IsFailed) return Result.Fail(analysisResult.Errors).ToResultDto();
 
             // ServiceCode fills both ExternalServiceCode and LisAnalysisHisCode, and LisAnalysisId
@@ -318,7 +318,7 @@ namespace GARDENOR.LIS.AntiCorruption.Services
 
             // The delete adapter takes a list, and here it always holds exactly one id.
             var lisAnalysisIds = new List<int> { existing.Value.LisAnalysisId };
-            var deletedAnalysis = await _lISServiceAdabter.DeletedAnalysisAsync(lisAnalysisIds);
+            var deletedAnalysis = await _lisServiceAdabter.DeletedAnalysisAsync(lisAnalysisIds);
             if (deletedAnalysis.IsFailed) return Result.Fail(deletedAnalysis.Errors).ToResultDto();
 
             return Result.Ok().ToResultDto();
