@@ -250,8 +250,8 @@ namespace GARDENOR.LIS.AntiCorruption.Services
 
                 // The null-forgiving operator relies on a successful lookup always carrying a
                 // mapping value.
-                var user = await _lisUserAdapter.UpdateStatusAsync(existingMappingResult.Value!.LisUserId, status, cancellationToken);
-                if(user.IsFailed) return Result.Fail(user.Errors).ToResultDto();
+                var updateResult = await _lisUserAdapter.UpdateStatusAsync(existingMappingResult.Value!.LisUserId, status, cancellationToken);
+                if(updateResult.IsFailed) return Result.Fail(updateResult.Errors).ToResultDto();
                 
                 return Result.Ok().ToResultDto();
             }
@@ -271,9 +271,9 @@ namespace GARDENOR.LIS.AntiCorruption.Services
         {
             await _lisCoreAdapter.SetupSystemUserContextAsync();
 
-            var exitUser = await _userMappingManager.GetByExternalUserIdAsync(input.ExternalUserId, cancellationToken);
+            var existingUser = await _userMappingManager.GetByExternalUserIdAsync(input.ExternalUserId, cancellationToken);
             // An unmapped user stops the call before any branch lookup or LIS change.
-            if (exitUser.IsFailed) return Result.Fail<ReasonDto>(exitUser.Errors).ToResultDto();
+            if (existingUser.IsFailed) return Result.Fail<ReasonDto>(existingUser.Errors).ToResultDto();
             
             var lisBranchesIds = new List<int>();
             // All branch ids are resolved before LIS is touched. The first unmapped branch aborts
@@ -282,13 +282,13 @@ namespace GARDENOR.LIS.AntiCorruption.Services
             // list.
             foreach (Guid externalId in input.BranchIds)
             {
-                var exitingBranch = await _branchMappingManager.GetByExternalBranchIdAsync(externalId, cancellationToken);
-                if (exitingBranch.IsFailed) return Result.Fail<ReasonDto>(exitingBranch.Errors).ToResultDto();
-                lisBranchesIds.Add(exitingBranch.Value.LisBranchId);
+                var existingBranch = await _branchMappingManager.GetByExternalBranchIdAsync(externalId, cancellationToken);
+                if (existingBranch.IsFailed) return Result.Fail<ReasonDto>(existingBranch.Errors).ToResultDto();
+                lisBranchesIds.Add(existingBranch.Value.LisBranchId);
             }
             
             // Only LIS ids go to the adapter. The external ids are never passed to LIS.
-            var updateResult = await _lisUserAdapter.UpdateBranchAsync(exitUser.Value.LisUserId, lisBranchesIds, cancellationToken);
+            var updateResult = await _lisUserAdapter.UpdateBranchAsync(existingUser.Value.LisUserId, lisBranchesIds, cancellationToken);
             
             if (updateResult.IsFailed) return Result.Fail<ReasonDto>(updateResult.Errors).ToResultDto();
             
