@@ -483,7 +483,7 @@ public class AntiCorruptionVisitService : ApplicationService, IAntiCorruptionVis
         }
         else
         {
-            var analysisCheckResult = await _visitTranslator.CheckSeviceIsExitByServiceCode(serviceCode);
+            var analysisCheckResult = await _visitTranslator.CheckServiceExistsByServiceCode(serviceCode);
             if (analysisCheckResult.IsFailed)
             {
                 return Result.Fail(_localizer["Service:ServiceNotFoundByIdOrCode"]).ToResultDto();

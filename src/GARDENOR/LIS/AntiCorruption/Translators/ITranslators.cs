@@ -77,7 +77,7 @@ public interface IVisitTranslator
 
     ResultDto<ResultVisitTimeLogDTO> TranslateResultVisitTimeLog(ResultVisitTimeLogDTO? timeLog);
 
-    Task<Result<int>> CheckSeviceIsExitByServiceCode(string serviceCode);
+    Task<Result<int>> CheckServiceExistsByServiceCode(string serviceCode);
 
     Task<Result<int>> GetPricePlanForCoveragePlanAsync(Guid coveragePlanId, CancellationToken cancellationToken = default);
 

@@ -166,7 +166,7 @@ public class VisitTranslator : IVisitTranslator, ITransientDependency
             ? Result.Fail<ResultVisitTimeLogDTO>(_localizer["Visit:TimeLogNotFound"])
             : Result.Ok(timeLog)).ToResultDto();
 
-    public Task<Result<int>> CheckSeviceIsExitByServiceCode(string serviceCode)
+    public Task<Result<int>> CheckServiceExistsByServiceCode(string serviceCode)
     {
         var analysis = _unitOfWork.Analyses.FirstOrDefault(a => a.Code == serviceCode);
         return Task.FromResult(analysis == null
